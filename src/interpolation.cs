@@ -56,5 +56,36 @@ public class interpolation : MonoBehaviour
     {
         // Sampling point is 0.1 seconds behind the current network time.
         float interpolationTime = ((float)((Network.time - interpolationBackTime)));
+        // Nothing received yet, as on the owner's side.
+        if ((timestampCount == 0))
+        {
+            return;
+        }
+        if ((bufferedState[0].timestamp > interpolationTime))
+        {
+            // The newest state at or before interpolationTime, or the oldest held, and the one after it.
+            State rhs = bufferedState[0];
+            State lhs = rhs;
+            for (int i = 1; ((i < timestampCount) && (lhs.timestamp > interpolationTime)); i = (i + 1))
+            {
+                rhs = bufferedState[(i - 1)];
+                lhs = bufferedState[i];
+            }
+            // Lerp and Slerp clamp t: before the oldest state, the body stays at it.
+            float t = ((interpolationTime - lhs.timestamp) / (rhs.timestamp - lhs.timestamp));
+            GetComponent<Rigidbody>().position = Vector3.Lerp(lhs.position, rhs.position, t);
+            GetComponent<Rigidbody>().rotation = Quaternion.Slerp(lhs.rotation, rhs.rotation, t);
+        }
+        else
+        {
+            State latest = bufferedState[0];
+            float extrapolationLength = (interpolationTime - latest.timestamp);
+            if ((extrapolationLength < extrapolationLimit))
+            {
+                GetComponent<Rigidbody>().position = (latest.position + (latest.velocity * extrapolationLength));
+                GetComponent<Rigidbody>().rotation = latest.rotation;
+                GetComponent<Rigidbody>().velocity = latest.velocity;
+            }
+        }
     }
 }
