@@ -153,7 +153,7 @@ public class Runner : MonoBehaviour
         Collider c = null;
         for (int i = 0; (i < collider.Length); i = (i + 1))
         {
-            c = collider[i].GetComponent<Collider>();
+            c = (Collider)collider[i];
             Physics.IgnoreCollision(c, laserInstance.GetComponent<Collider>());
         }
     }

@@ -96,7 +96,7 @@ public class JobTests
     public void Job5And7_RunnerAndWeaponFireLasers()
     {
         Runner r = Copies().owner;
-        PrimaryWeapon weapon = new GameObject().AddComponent<PrimaryWeapon>();
+        PrimaryWeapon weapon = Scene.Laser().AddComponent<PrimaryWeapon>();
         weapon.transform.parent = r.transform;
         weapon.laserPrefab = laser.GetComponent<Rigidbody>();
         Collider child = weapon.gameObject.AddComponent<CapsuleCollider>();
