@@ -149,12 +149,10 @@ public class Runner : MonoBehaviour
         }
         laserInstance.GetComponent<Rigidbody>().AddForce((transform.forward * combinedVelocity.z), ForceMode.VelocityChange);
         // Every collider under this object, including children, is told to ignore the new laser.
-        Component[] collider = GetComponentsInChildren(typeof(Collider));
-        Collider c = null;
-        for (int i = 0; (i < collider.Length); i = (i + 1))
+        Component[] colliders = GetComponentsInChildren(typeof(Collider));
+        for (int i = 0; (i < colliders.Length); i = (i + 1))
         {
-            c = (Collider)collider[i];
-            Physics.IgnoreCollision(c, laserInstance.GetComponent<Collider>());
+            Physics.IgnoreCollision((Collider)colliders[i], laserInstance.GetComponent<Collider>());
         }
     }
     public virtual void FixedUpdate()
