@@ -17,7 +17,7 @@ public class PrimaryWeapon : MonoBehaviour
         {
             combinedVelocity = new Vector3(0, 0, (fireVector.z + velocity.z));
         }
-        laserInstance.GetComponent<Rigidbody>().AddForce((transform.forward * combinedVelocity.z), ForceMode.VelocityChange);
+        laserInstance.AddForce((transform.forward * combinedVelocity.z), ForceMode.VelocityChange);
         // Keeps the new shot from hitting the shooter's own root collider as it spawns.
         Physics.IgnoreCollision(transform.root.GetComponent<Collider>(), laserInstance.GetComponent<Collider>());
     }
